@@ -1,5 +1,4 @@
 using Ixdalin.Map.Domain.AggregatesModel.SceneAggregate;
-using Ixdalin.Map.Infrastructure;
 using Ixdalin.Map.Infrastructure.Repositories;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
@@ -37,9 +36,9 @@ namespace Ixdalin.Map.Infrastructure.Tests
             return new SceneContext(options, new Mediator(_ => new INotificationHandler<INotification>[] { recorder ?? new EventRecorder() }));
         }
 
-        public static Scene NewScene(string name = "Hall") => new Scene
+        public static Scene NewScene() => new Scene
         {
-            Name = name,
+            Name = "Hall",
             Description = "ground floor",
             SceneNodes =
             {
