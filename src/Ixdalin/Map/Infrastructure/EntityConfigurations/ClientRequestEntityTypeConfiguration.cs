@@ -13,7 +13,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
     {
         public void Configure(EntityTypeBuilder<ClientRequest> builder)
         {
-            builder.ToTable("requests", "map");
+            builder.ToTable("requests", SceneContext.DefaultSchema);
 
             builder.HasKey(clientRequest => clientRequest.Id);
 

@@ -14,7 +14,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
     {
         public void Configure(EntityTypeBuilder<Scene> builder)
         {
-            builder.ToTable("scenes", "map");
+            builder.ToTable("scenes", SceneContext.DefaultSchema);
 
             builder.HasKey(scene => scene.Id);
 
@@ -27,7 +27,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
 
             // HiLo takes ids in blocks from the map.sceneseq sequence, so new scenes get keys
             // before saving.
-            builder.Property(scene => scene.Id).UseHiLo("sceneseq", "map");
+            builder.Property(scene => scene.Id).UseHiLo("sceneseq", SceneContext.DefaultSchema);
 
             builder.Property(scene => scene.Name)
                 .IsRequired();

@@ -14,7 +14,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
     {
         public void Configure(EntityTypeBuilder<SceneImage> builder)
         {
-            builder.ToTable("sceneImages", "map");
+            builder.ToTable("sceneImages", SceneContext.DefaultSchema);
 
             builder.HasKey(sceneImage => sceneImage.Id);
 
@@ -24,7 +24,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
             builder.Ignore(sceneImage => sceneImage.DomainEvents);
 
             // Separate sequence from scenes, so image ids and scene ids are drawn independently.
-            builder.Property(sceneImage => sceneImage.Id).UseHiLo("sceneimageseq", "map");
+            builder.Property(sceneImage => sceneImage.Id).UseHiLo("sceneimageseq", SceneContext.DefaultSchema);
 
             builder.Property(sceneImage => sceneImage.Image)
                 .IsRequired();

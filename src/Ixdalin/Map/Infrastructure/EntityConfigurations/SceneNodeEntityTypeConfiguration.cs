@@ -14,7 +14,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
     {
         public void Configure(EntityTypeBuilder<SceneNode> builder)
         {
-            builder.ToTable("sceneNodes", "map");
+            builder.ToTable("sceneNodes", SceneContext.DefaultSchema);
 
             builder.HasKey(sceneNode => sceneNode.Id);
 
@@ -23,7 +23,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
 
             builder.Ignore(sceneNode => sceneNode.DomainEvents);
 
-            builder.Property(sceneNode => sceneNode.Id).UseHiLo("scenenodeseq", "map");
+            builder.Property(sceneNode => sceneNode.Id).UseHiLo("scenenodeseq", SceneContext.DefaultSchema);
 
             builder.Property(sceneNode => sceneNode.ModuleNodeId)
                 .IsRequired();
