@@ -1,5 +1,4 @@
 using Ixdalin.Map.Domain.AggregatesModel.SceneAggregate;
-using Ixdalin.Map.Infrastructure.EntityConfigurations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.Diagnostics.CodeAnalysis;
