@@ -36,7 +36,7 @@ namespace Ixdalin.Map.Infrastructure.EntityConfigurations
 
             builder.Property(scene => scene.IsHome)
                 .IsRequired()
-                .HasDefaultValue(false);        // inital value, when scene is not home
+                .HasDefaultValue(false);        // initial value, when scene is not home
             builder.Property(scene => scene.DivisionId)
                 .IsRequired()
                 .HasMaxLength(16)
